@@ -1,0 +1,23 @@
+/*
+ * Numbered trace messages: StartDebug resets a shared counter, and each Debug call logs the next
+ * number, starting at 1.
+ */
+using MoonlighterAPMod.Archipelago;
+using UnityEngine;
+
+namespace MoonlighterAPMod
+{
+    internal class APDebug
+    {
+        private static int i;
+        internal static void StartDebug()
+        {
+            i = 0;
+        }
+
+        internal static void Debug()
+        {
+            MoonlighterAPMod.APInfo($"Debug message: {++i}");
+        }
+    }
+}

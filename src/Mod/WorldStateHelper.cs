@@ -1,0 +1,26 @@
+using MoonlighterAPMod.Archipelago;
+
+namespace MoonlighterAPMod.Mod;
+
+class WorldStateHelper
+{
+    // Boss defeat prerequisites
+    internal static bool IsBossDefeated(ItemMaster.Culture culture)
+    {
+        long id = ((int) culture) * 100 + 10;
+        return CustomItemModule.HasLocation(id);
+    }
+
+    internal static int UnlockedDungeonCount()
+    {
+        ItemMaster.Culture[] cultures = { ItemMaster.Culture.Golem, ItemMaster.Culture.Forest, ItemMaster.Culture.Desert, ItemMaster.Culture.Tech };
+        int c = 0;
+        foreach (var culture in cultures)
+        {
+            var val = ItemHelper.CanReachFloor(culture, 1);
+            if (val) c++;
+        }
+
+        return c;
+    }
+}
