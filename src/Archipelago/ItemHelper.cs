@@ -43,14 +43,14 @@ class ItemHelper
     internal static int CountItem(string name)
     {
         var items = MoonlighterAPMod.client.GetAllReceivedItems();
-        var count = items.Where(item => item.ItemName == name).Count;
+        var count = items.Where(item => item.ItemName == name).Count();
         return count;
     }
 
     internal static int CountItem(long itemId)
     {
         var items = MoonlighterAPMod.client.GetAllReceivedItems();
-        var count = items.Where(item => item.ItemId == itemId).Count;
+        var count = items.Where(item => item.ItemId == itemId).Count();
         return count;
     }
 

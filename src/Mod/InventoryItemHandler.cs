@@ -35,7 +35,7 @@ class InventoryItemHandler {
     }
 
     System.Text.RegularExpressions.Regex absMoneyRegex = new("^(-?\\d+)\\sMoney$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-    System.Text.RegularExpressions.Regex percentMoneyRegex = new("^(-?\\d+\\.?\\d)*%\\sMoney$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+    System.Text.RegularExpressions.Regex percentMoneyRegex = new("^(-?\\d+\\.?\\d*)%\\sMoney$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
 
     System.Text.RegularExpressions.Match absMoneyMatch = absMoneyRegex.Match(amount);
@@ -78,7 +78,7 @@ class InventoryItemHandler {
   internal static string GetGameItemName(string itemName) {
     // Money
     // This is not much of a router... pretty stupid O_O
-    if (itemName == "Money") {
+    if (itemName.EndsWith("Money")) {
       return itemName;
     }
 

@@ -8,7 +8,6 @@ using HarmonyLib;
 using System.Collections.Generic;
 using System.Reflection.Emit;
 using MoonlighterAPMod.Archipelago;
-using MoonlighterAPMod.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = System.Object;

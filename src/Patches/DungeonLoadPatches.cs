@@ -7,7 +7,6 @@ using System;
 using HarmonyLib;
 using System.Reflection.Emit;
 using MoonlighterAPMod.Archipelago;
-using MoonlighterAPMod.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = System.Object;

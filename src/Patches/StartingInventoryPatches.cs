@@ -6,7 +6,6 @@
  * collected item list restarts with only that weapon before saving.
  */
 using System.Linq;
-using Archipelago.MultiClient.Net.Colors;
 using HarmonyLib;
 using MoonlighterAPMod.Archipelago;
 using MoonlighterAPMod.Mod;

@@ -5,7 +5,7 @@ using UnityEngine;
 using HarmonyLib;
 using MoonlighterAPMod.Mod;
 using System.Reflection;
-using MoonlighterAPMod.Mod.Wrappers.BlacksmithWrappers;
+using static MoonlighterAPMod.Mod.Wrappers.BlacksmithWrappers;
 using MoonlighterAPMod.Archipelago;
 using static MoonlighterAPMod.Mod.CustomItemModule;
 using System.Reflection.Emit;
