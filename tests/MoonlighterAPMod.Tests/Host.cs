@@ -23,7 +23,12 @@ static class Host
 
     // Keeps ConnectionInfo.sav and the mod's saves out of the real home folder
     [ModuleInitializer]
-    internal static void UseTempHome() => Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("apmod-home").FullName);
+    internal static void UseTempHome()
+    {
+        string home = Directory.CreateTempSubdirectory("apmod-home").FullName;
+        Environment.SetEnvironmentVariable("HOME", home);
+        Directory.CreateDirectory(Path.Combine(home, "Documents"));
+    }
 
     static Host()
     {
