@@ -111,14 +111,14 @@ public class WorldTests
     [Fact]
     public void TownDoorsFollowTheItemsReceivedBeforeTravelling()
     {
-        using var server = Host.Connected(Start("Golem Key", "Forest Key"), play: true);
+        using var server = Host.Connected(Start("Golem Key", "Forest Key", "Desert Key"), play: true);
         GameManager.Instance.currentGameSlot.playedTutorial = 4;
         Travel();
         Assert.Equal(new[] { false, true, true, true, true }, Doors.Select(door => door.locked));
-        Assert.Equal(new[] { true, true, false, false }, new[] { "Golem", "Forest", "Desert", "Tech" }
+        Assert.Equal(new[] { true, true, true, false }, new[] { "Golem", "Forest", "Desert", "Tech" }
             .Select(key => Doors[4].transform.Find(key + "Lock").gameObject.activeSelf));
 
-        foreach (string item in new[] { "Unlock Forest Dungeon", "Desert Key", "Tech Key" })
+        foreach (string item in new[] { "Unlock Forest Dungeon", "Tech Key" })
             server.Send("Player1", item);
         Host.Until(() =>
         {
@@ -224,11 +224,14 @@ public class WorldTests
     [Fact]
     public void DisconnectedPlayKeepsTheGamesRules()
     {
-        using var server = Host.Serve();
+        // Connected with nothing received, then disconnected: the stale session must not rule
+        using var server = Host.Connected(seed => seed["slots"][0]["start"] = new JArray());
+        MoonlighterAPMod.connectionUI.Show();
+        UnityEngine.HostLoop.Click("Disconnect");
+        Host.Until(() => Host.Window.Contains("Disconnected."));
         GameWorld.Play();
         Host.Frame();
-        var slot = GameManager.Instance.currentGameSlot;
-        slot.defeatedBosses.Add(ItemMaster.Culture.Golem);
+        GameManager.Instance.currentGameSlot.defeatedBosses.Add(ItemMaster.Culture.Golem);
         Travel();
         Assert.Equal(new[] { false, false, true, true, true }, Doors.Select(door => door.locked));
         Assert.True(GUIManager.Instance.GetComponentInChildren<TownBoardStaffPanel>().IsAvailable(Staff.Hawker));
