@@ -131,6 +131,7 @@ class ArchipelagoClient
         ReceiveAllItems();
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] // one at a time: the item event comes on the client's thread
     public void ReceiveAllItems()
     {
         var remote = GetAllReceivedItems().ToList();

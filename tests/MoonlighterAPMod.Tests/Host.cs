@@ -98,8 +98,18 @@ static class Host
         return server;
     }
 
-    static bool Scouted() => ((JObject)seed["slots"][0]["locations"]).Properties().All(location =>
-        CustomItemModule.GetItemByName(location.Name) is CustomItemModule.ArchipelagoItem item && item.description.StartsWith("An archipelago item for"));
+    static bool Scouted()
+    {
+        try
+        {
+            return ((JObject)seed["slots"][0]["locations"]).Properties().All(location =>
+                CustomItemModule.GetItemByName(location.Name) is CustomItemModule.ArchipelagoItem item && item.description.StartsWith("An archipelago item for"));
+        }
+        catch (InvalidOperationException) // the plug-in's scout is still adding items on the client's thread
+        {
+            return false;
+        }
+    }
 
     internal static void Frame()
     {

@@ -60,7 +60,7 @@ public class ItemTests
 
         MoonlighterAPMod.connectionUI.Show();
         HostLoop.Click("Disconnect");
-        Host.Until(() => !ArchipelagoClient.IsClientConnected);
+        Host.Until(() => server.Lines.Contains("Player1 disconnected"));
         server.Send("Player1", "Progressive Power Short Sword");
         Host.Connect(server.Port);
         Host.Until(() => Collected.Count == 4);
