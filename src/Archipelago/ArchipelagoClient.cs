@@ -131,7 +131,8 @@ class ArchipelagoClient
         ReceiveAllItems();
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)] // one at a time: the item event comes on the client's thread
+    // One at a time: the item event comes on the client's thread
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public void ReceiveAllItems()
     {
         var remote = GetAllReceivedItems().ToList();
