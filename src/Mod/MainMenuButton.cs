@@ -63,11 +63,11 @@ class MainMenuButton : MonoBehaviour {
   void UpdatePositions() {
     // Update all registed buttons below to new positions
     Selectable nextEntry = button;
-    while (nextEntry != null && !nextEntry.Equals(button)) {
+    do {
       MoonlighterAPMod.APInfo($"Moving {nextEntry.transform.name} down..");
       nextEntry.transform.position += new Vector3(0, -60, 0);
       nextEntry = nextEntry.navigation.selectOnDown;
-    }
+    } while (nextEntry != null && !nextEntry.Equals(button));
   }
 
   internal void SetPrevious(Selectable previous) {

@@ -41,7 +41,7 @@ class UIManager : MonoBehaviour
         var apOptionsPanelGameObject = Instantiate(prefabOptionsPanelGameObject, popups.transform);
         Destroy(apOptionsPanelGameObject.GetComponent<OptionsPanel>());
         
-        var contentTransform = prefabOptionsPanelGameObject.transform.Find("Content");
+        var contentTransform = apOptionsPanelGameObject.transform.Find("Content");
         Destroy(contentTransform.Find("Image - Base")?.gameObject);
         Destroy(contentTransform.Find("Image - Line")?.gameObject);
         Destroy(contentTransform.Find("Tabs")?.gameObject);
