@@ -9,15 +9,15 @@ namespace MoonlighterAPMod
 {
     internal class APDebug
     {
-        private static int i;
+        private static int counter;
         internal static void StartDebug()
         {
-            i = 0;
+            counter = 0;
         }
 
         internal static void Debug()
         {
-            MoonlighterAPMod.APInfo($"Debug message: {++i}");
+            MoonlighterAPMod.APInfo($"Debug message: {++counter}");
         }
     }
 }

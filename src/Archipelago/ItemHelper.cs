@@ -18,10 +18,10 @@ class ItemHelper
 
     internal static bool HasItems(string[] itemNames)
     {
-        var item = MoonlighterAPMod.client.GetAllReceivedItems();
+        var items = MoonlighterAPMod.client.GetAllReceivedItems();
         foreach (var name in itemNames)
         {
-            if (item.FirstOrDefault(item => item.ItemName == name) == null)
+            if (items.FirstOrDefault(item => item.ItemName == name) == null)
                 return false;
         }
 

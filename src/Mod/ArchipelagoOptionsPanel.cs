@@ -49,15 +49,15 @@ class ArchipelagoOptionsPanel : Panel {
     InputFieldEntry entry = root.AddComponent<InputFieldEntry>();
 
     // Add stock TMP input
-    GameObject inputFiled = TMP_DefaultControls.CreateInputField(new TMP_DefaultControls.Resources());
-    inputFiled.name = "InputField";
-    inputFiled.transform.SetParent(root.transform, false);
-    inputFiled.transform.localPosition = Vector3.zero;
-    inputFiled.transform.localScale = Vector3.one;
+    GameObject inputField = TMP_DefaultControls.CreateInputField(new TMP_DefaultControls.Resources());
+    inputField.name = "InputField";
+    inputField.transform.SetParent(root.transform, false);
+    inputField.transform.localPosition = Vector3.zero;
+    inputField.transform.localScale = Vector3.one;
 
     // Setup input entry
     entry.button = button;
-    entry.inputField = inputFiled.GetComponent<TMP_InputField>();
+    entry.inputField = inputField.GetComponent<TMP_InputField>();
 
     return entry;
   }

@@ -53,9 +53,9 @@ class UIManager : MonoBehaviour
     internal void CreateOrUpdateVersionLabel(Transform parent)
     {
         MoonlighterAPMod.APInfo("Creating AP version label...");
-        GameObject versionInfoTransformGameObject = new GameObject("APVersionLabel");
-        versionInfoTransformGameObject.transform.SetParent(parent, false);
-        archipelagoVersionLabel = versionInfoTransformGameObject.AddComponent<ArchipelagoVersionLabel>();
+        GameObject versionLabelGameObject = new GameObject("APVersionLabel");
+        versionLabelGameObject.transform.SetParent(parent, false);
+        archipelagoVersionLabel = versionLabelGameObject.AddComponent<ArchipelagoVersionLabel>();
 
         MoonlighterAPMod.APInfo("Finding and saving font...");
         var versionInfoLabelTransform = parent.Find("VersionInfoLabel");

@@ -14,13 +14,12 @@ class WorldStateHelper
     internal static int UnlockedDungeonCount()
     {
         ItemMaster.Culture[] cultures = { ItemMaster.Culture.Golem, ItemMaster.Culture.Forest, ItemMaster.Culture.Desert, ItemMaster.Culture.Tech };
-        int c = 0;
+        int count = 0;
         foreach (var culture in cultures)
         {
-            var val = ItemHelper.CanReachFloor(culture, 1);
-            if (val) c++;
+            if (ItemHelper.CanReachFloor(culture, 1)) count++;
         }
 
-        return c;
+        return count;
     }
 }

@@ -37,9 +37,9 @@ namespace MoonlighterAPMod.Patches.Items
         {
             internal static void Prefix(List<ItemMaster> master)
             {
-                foreach (ItemMaster master2 in master)
+                foreach (ItemMaster itemMaster in master)
                 {
-                    ArchipelagoItem item = master2 as ArchipelagoItem;
+                    ArchipelagoItem item = itemMaster as ArchipelagoItem;
                     if (item == null) continue;
                     item.SendLocation();
                 }
@@ -52,9 +52,9 @@ namespace MoonlighterAPMod.Patches.Items
         {
             internal static void Prefix(List<ItemMaster> master)
             {
-                foreach (ItemMaster master2 in master)
+                foreach (ItemMaster itemMaster in master)
                 {
-                    ArchipelagoItem item = master2 as ArchipelagoItem;
+                    ArchipelagoItem item = itemMaster as ArchipelagoItem;
                     if (item == null) continue;
                     item.SendLocation();
                 }

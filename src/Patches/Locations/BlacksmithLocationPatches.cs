@@ -71,10 +71,10 @@ namespace MoonlighterAPMod.Patches.Locations
                         continue;
                     }
                     string item = TranslateItemName(master.name);
-                    ItemMaster craftList = CustomItemModule.GetItemByName("Craft " + item);
-                    if (craftList != null)
+                    ItemMaster craftItem = CustomItemModule.GetItemByName("Craft " + item);
+                    if (craftItem != null)
                     {
-                        items[i] = craftList;
+                        items[i] = craftItem;
                     }
 
                 }
@@ -114,9 +114,9 @@ namespace MoonlighterAPMod.Patches.Locations
                 FieldInfo itemField = typeof(Recipe).GetField("_craftedItem", BindingFlags.Instance | BindingFlags.NonPublic);
                 FieldInfo goldField = typeof(Recipe).GetField("_totalCost", BindingFlags.Instance | BindingFlags.NonPublic);
                 string item = TranslateItemName(recipe.craftedItemName);
-                ItemMaster craftList = CustomItemModule.GetItemByName("Craft " + item);
+                ItemMaster craftItem = CustomItemModule.GetItemByName("Craft " + item);
                 recipe.craftedItemName = "Craft " + item;
-                recipe.craftedItemNameKey = craftList.nameKey;
+                recipe.craftedItemNameKey = craftItem.nameKey;
                 int cost = (int)goldField.GetValue(recipe);
                 cost /= 2; // Vanilla cost is 200%, so /2 to get 100%
                 // Adjust cost based on sale option
@@ -131,10 +131,10 @@ namespace MoonlighterAPMod.Patches.Locations
                 else // We must charge for every item sold to avoid abuse
                 {
                     MoonlighterAPMod.APInfo(cost);
-                    craftList.goldValue = cost;
+                    craftItem.goldValue = cost;
                 }
                 // Set item
-                itemField.SetValue(recipe, craftList);
+                itemField.SetValue(recipe, craftItem);
             }
 
             internal static Recipe CopyRecipe(Recipe recipe)

@@ -22,14 +22,14 @@ namespace MoonlighterAPMod.Patches.Locations
                 int cIndex = (int)culture - 1;
                 // We have culture values 1-7 instead of 0-6???
                 List<ItemMaster> items = new List<ItemMaster>();
-                List<bool> availibleToBuy = new List<bool>();
+                List<bool> availableToBuy = new List<bool>();
 
                 if (cIndex < 0 || cIndex > 3) throw new Exception($"Culture index should be 0-3, but is {cIndex} from {culture} Culture.");
 
                 if (!ItemHelper.CanReachFloor(culture, 1))
                 {
                     // If we are locked out then just don't display anything...
-                    __instance.itemSelector.SetTabInfo(index, name, items, availibleToBuy, null, null);
+                    __instance.itemSelector.SetTabInfo(index, name, items, availableToBuy, null, null);
                     return false;
                 }
 
@@ -49,9 +49,9 @@ namespace MoonlighterAPMod.Patches.Locations
                     ArchipelagoItem archipelagoItem = CustomItemModule.GetOrCreateItem(locationName);
                     items.Add(archipelagoItem);
                     bool owned = CustomItemModule.HasLocation(locationName);
-                    availibleToBuy.Add(!owned);
+                    availableToBuy.Add(!owned);
                 }
-                __instance.itemSelector.SetTabInfo(index, name, items, availibleToBuy, null, null);
+                __instance.itemSelector.SetTabInfo(index, name, items, availableToBuy, null, null);
                 return false;
             }
         }

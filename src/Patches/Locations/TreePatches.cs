@@ -9,12 +9,12 @@ namespace MoonlighterAPMod.Patches.Locations
         [HarmonyPatch("OnTriggerEnter2D")]
         internal static class TreeMoneyPatch
         {
-            private static float value;
-            internal static void Prefix(TreeBehaviour __instance, float ___timesTreeHitDropped) { value = ___timesTreeHitDropped; }
+            private static float timesTreeHitDroppedBefore;
+            internal static void Prefix(TreeBehaviour __instance, float ___timesTreeHitDropped) { timesTreeHitDroppedBefore = ___timesTreeHitDropped; }
 
             internal static void Postfix(TreeBehaviour __instance, float ___timesTreeHitDropped)
             {
-                if (___timesTreeHitDropped == value) return; // Nothing dropped
+                if (___timesTreeHitDropped == timesTreeHitDroppedBefore) return; // Nothing dropped
                 CustomItemModule.DropLocationItem("Tree Money", __instance.transform.position);
             }
         }
