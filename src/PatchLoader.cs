@@ -13,10 +13,10 @@ namespace MoonlighterAPMod
         
         internal static void LoadPatches()
         {
-            MoonlighterAPMod.APInfo($"Loading patches for SyroRex.MoonlighterAPMod...");
+            MoonlighterAPMod.APInfo("Loading patches for SyroRex.MoonlighterAPMod...");
             harmony = new Harmony("SyroRex.MoonlighterAPMod");
             harmony.PatchAll(Assembly.GetExecutingAssembly());
-            MoonlighterAPMod.APInfo($"Patches for SyroRex.MoonlighterAPMod loaded!");
+            MoonlighterAPMod.APInfo("Patches for SyroRex.MoonlighterAPMod loaded!");
         }
     }
 }

@@ -1,7 +1,9 @@
+using System.Collections.ObjectModel;
 using System.Linq;
 using Archipelago.MultiClient.Net.BounceFeatures.DeathLink;
 using Archipelago.MultiClient.Net.Enums;
 using Archipelago.MultiClient.Net.Helpers;
+using Archipelago.MultiClient.Net.Models;
 using UnityEngine.SceneManagement;
 
 namespace MoonlighterAPMod.Archipelago;
@@ -29,8 +31,7 @@ class ArchipelagoClient
     static bool CheckGameplayActive()
     {
         int idx = SceneUtility.GetBuildIndexByScenePath("Scenes/MainMenu");
-        bool hasLoaded = SceneManager.GetSceneByBuildIndex(idx).isLoaded;
-        return !hasLoaded;
+        return !SceneManager.GetSceneByBuildIndex(idx).isLoaded;
     }
 
 
@@ -163,7 +164,7 @@ class ArchipelagoClient
 
     #endregion
 
-    internal System.Collections.ObjectModel.ReadOnlyCollection<global::Archipelago.MultiClient.Net.Models.ItemInfo> GetAllReceivedItems()
+    internal ReadOnlyCollection<ItemInfo> GetAllReceivedItems()
     {
         return Items.AllItemsReceived;
     }

@@ -39,7 +39,7 @@ class ArchipelagoConnector
         {
             await Session.ConnectAsync();
         }
-        catch (Exception e)
+        catch (Exception)
         {
             OnLoginFailure(null); // AP is not connected
             return;

@@ -43,15 +43,13 @@ class ItemHelper
     internal static int CountItem(string name)
     {
         var items = MoonlighterAPMod.client.GetAllReceivedItems();
-        var count = items.Where(item => item.ItemName == name).Count();
-        return count;
+        return items.Where(item => item.ItemName == name).Count();
     }
 
     internal static int CountItem(long itemId)
     {
         var items = MoonlighterAPMod.client.GetAllReceivedItems();
-        var count = items.Where(item => item.ItemId == itemId).Count();
-        return count;
+        return items.Where(item => item.ItemId == itemId).Count();
     }
 
     /// <summary>

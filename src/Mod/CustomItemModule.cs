@@ -221,12 +221,12 @@ public class CustomItemModule {
 
     public ArchipelagoItem(string locationName) {
       this.locationName = locationName;
-      this.name = $"Archipelago Item";
-      this.nameKey = $"MOON-AP::Archipelago Item";
+      this.name = "Archipelago Item";
+      this.nameKey = "MOON-AP::Archipelago Item";
       this.worldSpriteName = "item_golem_blue_print";
 
-      this.description = $"An Archipelago item for a different player";
-      this.descriptionKey = $"MOON-AP::An archipelago item for a different player";
+      this.description = "An Archipelago item for a different player";
+      this.descriptionKey = "MOON-AP::An archipelago item for a different player";
 
       // Stats
       this.goldValue = 1000;

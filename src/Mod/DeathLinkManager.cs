@@ -2,6 +2,6 @@ namespace MoonlighterAPMod.Mod;
 
 class DeathLinkManager {
   internal static void KillPlayer() {
-    MoonlighterAPMod.APWarning($"Death Link received, but Death Link is disabled.");
+    MoonlighterAPMod.APWarning("Death Link received, but Death Link is disabled.");
   }
 }

@@ -1,6 +1,7 @@
 namespace MoonlighterAPMod.Mod;
 
 using System.Linq;
+using System.Text.RegularExpressions;
 using global::Archipelago.MultiClient.Net.Models;
 using global::MoonlighterAPMod.Archipelago;
 using UnityEngine;
@@ -31,21 +32,21 @@ class InventoryItemHandler {
 
     // Get some gold
     if (amount == "Money") {
-      return ReceiveMoney((float)0.1);
+      return ReceiveMoney(0.1f);
     }
 
-    System.Text.RegularExpressions.Regex absMoneyRegex = new("^(-?\\d+)\\sMoney$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-    System.Text.RegularExpressions.Regex percentMoneyRegex = new("^(-?\\d+\\.?\\d*)%\\sMoney$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+    Regex absMoneyRegex = new("^(-?\\d+)\\sMoney$", RegexOptions.IgnoreCase);
+    Regex percentMoneyRegex = new("^(-?\\d+\\.?\\d*)%\\sMoney$", RegexOptions.IgnoreCase);
 
 
-    System.Text.RegularExpressions.Match absMoneyMatch = absMoneyRegex.Match(amount);
+    Match absMoneyMatch = absMoneyRegex.Match(amount);
     if (absMoneyMatch.Success) {
-      int gold = System.Int32.Parse(absMoneyMatch.Groups[1].Value);
+      int gold = int.Parse(absMoneyMatch.Groups[1].Value);
       return ReceiveMoney(gold);
     } else {
-      System.Text.RegularExpressions.Match percentMoneyMatch = percentMoneyRegex.Match(amount);
+      Match percentMoneyMatch = percentMoneyRegex.Match(amount);
       if (percentMoneyMatch.Success) {
-        float percent = System.Single.Parse(percentMoneyMatch.Groups[1].Value) / 100;
+        float percent = float.Parse(percentMoneyMatch.Groups[1].Value) / 100;
         return ReceiveMoney(percent);
       }
     }

@@ -7,7 +7,7 @@ class WorldStateHelper
     // Boss defeat prerequisites
     internal static bool IsBossDefeated(ItemMaster.Culture culture)
     {
-        long id = ((int) culture) * 100 + 10;
+        long id = (int)culture * 100 + 10;
         return CustomItemModule.HasLocation(id);
     }
 

@@ -142,7 +142,7 @@ namespace MoonlighterAPMod.Patches
                             yield return instr;
                             continue;
                         }
-                        var newOperation = AccessTools.Method(typeof(DungeonDoorPatches.OpenAllDoorsTranspiler), nameof(DungeonDoorPatches.OpenAllDoorsTranspiler.GetDoorHook));
+                        var newOperation = AccessTools.Method(typeof(OpenAllDoorsTranspiler), nameof(GetDoorHook));
                         yield return new CodeInstruction(OpCodes.Call, newOperation);
                     }
                     else

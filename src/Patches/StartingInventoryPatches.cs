@@ -23,7 +23,7 @@ namespace MoonlighterAPMod.Patches
             /// Copy taken in Prefix; Postfix assigns a fresh copy back, so GameManager never keeps
             /// the edited list.
             /// </summary>
-            private static System.Collections.Generic.List<string> originalInitialEquippedItems;
+            private static List<string> originalInitialEquippedItems;
 
             private static void ChangeStartingItems(GameManager __instance)
             {
@@ -60,7 +60,7 @@ namespace MoonlighterAPMod.Patches
                 string startingWeapon = ItemHelper.GetStartingWeapon();
                 InventoryItemHandler.EquipStartingWeapon(startingWeapon);
                 // Discards any earlier collected entries, leaving exactly the starting weapon.
-                SaveManager.saveData.collectedItems = new System.Collections.Generic.List<string>(1){startingWeapon};
+                SaveManager.saveData.collectedItems = new List<string>(1){startingWeapon};
                 SaveManager.Save();
             }
         }
