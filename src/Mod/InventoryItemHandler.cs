@@ -24,14 +24,14 @@ class InventoryItemHandler {
     return false;
   }
 
-  internal static bool ReceiveMoney(string amount) {
+  internal static bool ReceiveMoney(string itemName) {
     // Ensure non-empty name
-    if (amount == null) {
+    if (itemName == null) {
       return false;
     }
 
     // Get some gold
-    if (amount == "Money") {
+    if (itemName == "Money") {
       return ReceiveMoney(0.1f);
     }
 
@@ -39,12 +39,12 @@ class InventoryItemHandler {
     Regex percentMoneyRegex = new("^(-?\\d+\\.?\\d*)%\\sMoney$", RegexOptions.IgnoreCase);
 
 
-    Match absMoneyMatch = absMoneyRegex.Match(amount);
+    Match absMoneyMatch = absMoneyRegex.Match(itemName);
     if (absMoneyMatch.Success) {
       int gold = int.Parse(absMoneyMatch.Groups[1].Value);
       return ReceiveMoney(gold);
     } else {
-      Match percentMoneyMatch = percentMoneyRegex.Match(amount);
+      Match percentMoneyMatch = percentMoneyRegex.Match(itemName);
       if (percentMoneyMatch.Success) {
         float percent = float.Parse(percentMoneyMatch.Groups[1].Value) / 100;
         return ReceiveMoney(percent);

@@ -11,7 +11,7 @@ namespace MoonlighterAPMod.Patches.Items
     {
         [HarmonyPatch(typeof(DecorativePanel))]
         [HarmonyPatch("RefreshDecorativeItems")]
-        internal static class ItemReceivePatch
+        internal static class DecorationRefreshPatch
         {
             internal static bool Prefix(DecorativePanel __instance)
             {

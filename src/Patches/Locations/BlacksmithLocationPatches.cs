@@ -80,19 +80,19 @@ namespace MoonlighterAPMod.Patches.Locations
                 }
             }
 
-            internal static void UpdateItemsUnlocked(List<bool> items, bool isWeaponFamily)
+            internal static void UpdateItemsUnlocked(List<bool> unlocked, bool isWeaponFamily)
             {
                 // Parse the list of items and determine if the player has the floor to unlock them
                 int startFloor = isWeaponFamily ? 2 : 1;
                 startFloor = 1;
-                if (isWeaponFamily) items[0] = ItemHelper.CanReachFloor(ItemMaster.Culture.Ricene, 1);
-                for (int i = 0; i < items.Count; i++)
+                if (isWeaponFamily) unlocked[0] = ItemHelper.CanReachFloor(ItemMaster.Culture.Ricene, 1);
+                for (int i = 0; i < unlocked.Count; i++)
                 {
                     // Index 0 is some empty item which will always be considered locked
                     if (i == 0 && isWeaponFamily) continue;
-                    int indexedI = isWeaponFamily ? i - 1 : i;
-                    ItemMaster.Culture culture = (ItemMaster.Culture)(indexedI % 4 + 1);
-                    items[i] = ItemHelper.CanReachFloor(culture, startFloor);
+                    int itemIndex = isWeaponFamily ? i - 1 : i;
+                    ItemMaster.Culture culture = (ItemMaster.Culture)(itemIndex % 4 + 1);
+                    unlocked[i] = ItemHelper.CanReachFloor(culture, startFloor);
                 }
             }
 
